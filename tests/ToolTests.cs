@@ -33,12 +33,13 @@ namespace DetectGraphicCard.Tests
     {
         private const string ConfigPath = "/usr/share/Quasavel/ArcAir/ArcAir.exe.config";
 
+        public HardwareAccelerationSwitchTests() => Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
+
         public void Dispose() => File.Delete(ConfigPath);
 
         [Fact]
         public void KeyIsCreatedThenOverwrittenAndOtherKeysKept()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
             File.WriteAllText(ConfigPath, "<configuration><appSettings><add key=\"other\" value=\"x\" /></appSettings></configuration>");
 
             Assert.Equal((255, ""), Tool.Run(null, "-set_hw_acceleration_false"));
