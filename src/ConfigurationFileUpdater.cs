@@ -58,13 +58,14 @@ namespace DetectGraphicCard
             //save the new key in the file
             try
             {
-                // Modified mode writes back only the changed setting; any save failure is
-                // swallowed, so the caller cannot tell whether the value was stored.
+                // Modified mode writes back only the changed setting; a save failure is
+                // reported and exits with 1.
                 config.Save(ConfigurationSaveMode.Modified);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Console.Error.WriteLine("Can't save project configuration file: " + e.Message);
+                Environment.ExitCode = 1;
             }
         }
     }

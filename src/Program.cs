@@ -15,7 +15,7 @@ namespace DetectGraphicCard
         static void Main(string[] args)
         {
             // The exit code stays -1 unless an Iris adapter is found; the configuration switches
-            // also exit with -1.
+            // also exit with -1, or with 1 when the file can't be saved.
             Environment.ExitCode = -1;
             foreach (var arg in args)
             {
