@@ -43,11 +43,11 @@ namespace DetectGraphicCard
         /// </summary>
         public static bool CheckIrisGpuExistence()
         {
-            var videoController = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-            foreach (ManagementBaseObject o in videoController.Get())
+            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+            foreach (ManagementBaseObject videoController in searcher.Get())
             {
-                PropertyData minRefreshRate = o.Properties["MinRefreshRate"];
-                PropertyData description = o.Properties["Description"];
+                PropertyData minRefreshRate = videoController.Properties["MinRefreshRate"];
+                PropertyData description = videoController.Properties["Description"];
                 Console.WriteLine("Found GK = " + description?.Value.ToString());
                 // A controller without a minimum refresh rate is treated as inactive and never
                 // counts as a match.
